@@ -29,7 +29,7 @@ namespace MultiplyChannel
             // single projection matrix is replaced.
             if(MultiplyChannelManager.instance.displayMode == MCE_DisplayMode.ActiveStereo)
             {
-                cmr.SetStereoProjectionMatrix(et, classical_perspective_matrix);
+                cmr.SetStereoProjectionMatrix((Camera.StereoscopicEye)et, classical_perspective_matrix);
             }
             else
             {

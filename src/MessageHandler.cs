@@ -1,5 +1,4 @@
 using System;
-using Simias.Encryption;
 using UnityEngine;
 using Utility;
 namespace MultiplyChannel
