@@ -171,11 +171,6 @@ namespace UnityEngine
             get { return gameObject.transform; }
         }
 
-        public T GetComponent<T>() where T : Component
-        {
-            return gameObject.GetComponent<T>();
-        }
-
         public T[] GetComponentsInChildren<T>() where T : Component
         {
             return gameObject.GetComponentsInChildren<T>();
