@@ -1,6 +1,7 @@
 using System;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using Utility;
 using UnityEngine;
 namespace MultiplyChannel
@@ -100,7 +101,7 @@ namespace MultiplyChannel
 
         /// <summary>
         /// Reads "x,y". With fewer than two parts it returns zero; extra parts are ignored.
-        /// float.Parse uses the current culture and throws on bad text.
+        /// float.Parse uses the invariant culture and throws on bad text.
         /// </summary>
         private static Vector2 vec2_parseFromString(string str)
         {
@@ -108,8 +109,8 @@ namespace MultiplyChannel
             string[] strs = str.Split(',');
             if (strs.Length >= 2)
             {
-                vec2.x = float.Parse(strs[0]);
-                vec2.y = float.Parse(strs[1]);
+                vec2.x = float.Parse(strs[0], CultureInfo.InvariantCulture);
+                vec2.y = float.Parse(strs[1], CultureInfo.InvariantCulture);
             }
             return vec2;
         }
@@ -123,9 +124,9 @@ namespace MultiplyChannel
             string[] strs = str.Split(',');
             if (strs.Length >= 3)
             {
-                vec3.x = float.Parse(strs[0]);
-                vec3.y = float.Parse(strs[1]);
-                vec3.z = float.Parse(strs[2]);
+                vec3.x = float.Parse(strs[0], CultureInfo.InvariantCulture);
+                vec3.y = float.Parse(strs[1], CultureInfo.InvariantCulture);
+                vec3.z = float.Parse(strs[2], CultureInfo.InvariantCulture);
             }
             return vec3;
         }
@@ -140,10 +141,10 @@ namespace MultiplyChannel
             string[] strs = str.Split(',');
             if (strs.Length >= 4)
             {
-                quat.x = float.Parse(strs[0]);
-                quat.y = float.Parse(strs[1]);
-                quat.z = float.Parse(strs[2]);
-                quat.w = float.Parse(strs[3]);
+                quat.x = float.Parse(strs[0], CultureInfo.InvariantCulture);
+                quat.y = float.Parse(strs[1], CultureInfo.InvariantCulture);
+                quat.z = float.Parse(strs[2], CultureInfo.InvariantCulture);
+                quat.w = float.Parse(strs[3], CultureInfo.InvariantCulture);
             }
             return quat;
         }

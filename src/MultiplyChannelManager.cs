@@ -3,6 +3,7 @@ using UnityEngine;
 using IniParser;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace MultiplyChannel
 {
@@ -150,8 +151,9 @@ namespace MultiplyChannel
         {
             var iniParser = new FileIniDataParser();
             var iniData = iniParser.ReadFile(Application.streamingAssetsPath + "/client.ini");
-            // float.Parse is culture-dependent, and it throws if the key is missing or malformed.
-            float headHeight = float.Parse(iniData["MC_Core"]["default_head_height"]);
+            // Read with the invariant culture, so "1.6" means the same on every machine. It throws
+            // if the key is missing or malformed.
+            float headHeight = float.Parse(iniData["MC_Core"]["default_head_height"], CultureInfo.InvariantCulture);
 
             //Cameras组是摄像机上级，[Cameras]的z坐标轴指向屏幕,y坐标轴指向上方,x左正右负
             m_camerasObj = CreateGameObject("[Cameras]", gameObject);
@@ -353,9 +355,14 @@ namespace MultiplyChannel
         }
         public void SetObservationRotation(Vector3 euler)
         {
-            // Only the [Cameras] group rotates. The eye and screen groups stay fixed, and
-            // PassiveStereo places its cameras under its own groups.
+            // The camera groups rotate: [Cameras], and in stereo [Left_Camera] and [Right_Camera].
+            // The eye and screen groups stay fixed.
             m_camerasObj.transform.localRotation = Quaternion.Euler(euler);
+            if (isStereoMode)
+            {
+                m_leftCameras.transform.localRotation = m_camerasObj.transform.localRotation;
+                m_rightCameras.transform.localRotation = m_camerasObj.transform.localRotation;
+            }
         }
         public bool LoadJsonOptionFromJObject(JObject root)
         {
@@ -374,15 +381,19 @@ namespace MultiplyChannel
         {
             m_eyesReverse = !m_eyesReverse;
 
-            // Only MC_PMSetter components under [Cameras] are rewired. The mapping list used in
-            // Update is unchanged.
+            // The MC_PMSetter components under all camera groups are rewired, and so is the eye
+            // of each camera that Update sets.
             if (displayMode != MCE_DisplayMode.Normal)
             {
-                MC_PMSetter[] arr = m_camerasObj.GetComponentsInChildren<MC_PMSetter>();
+                MC_PMSetter[] arr = GetComponentsInChildren<MC_PMSetter>();
                 foreach (MC_PMSetter setter in arr)
                 {
                     setter.leftCameraObj = m_eyeDelegates[m_eyesReverse ? 1 : 0];
                     setter.rightCameraObj = m_eyeDelegates[m_eyesReverse ? 0 : 1];
+                }
+                foreach (ScreenCameraMappingInfo info in m_screenCameraMappingList)
+                {
+                    info.eye = m_eyeDelegates[(info.eyeType == EyeType.LeftEye) != m_eyesReverse ? 0 : 1].transform;
                 }
             }
         }

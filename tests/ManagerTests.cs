@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using MultiplyChannel;
@@ -35,15 +36,26 @@ namespace MultiplyChannel.Tests
         }
 
         [Fact]
-        public void ReadsTheModeAndOnlyThisMachinesScreens()
+        public void ReadsTheModeAndOnlyThisMachinesScreensWhateverTheCulture()
         {
-            MultiplyChannelManager manager = Rig(Config(2, Local, "1, x ,3", Screen("-4,0,2"), Screen("0,0,2"),
-                                                        Screen("4,0,1", "0,0.7071068,0,0.7071068", "3,1.5")));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            MultiplyChannelManager manager;
+            try
+            {
+                manager = Rig(Config(2, Local, "1, x ,3", Screen("-4.5,0,2"), Screen("0,0,2"),
+                                     Screen("4,0,1", "0,0.7071068,0,0.7071068", "3,1.5")));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(MCE_DisplayMode.PassiveStereo, manager.displayMode);
+            Assert.Equal(1.6f, Find("[Cameras]").localPosition.y, 5);
             Transform[] screens = Children("[Left_Eye]");
             Assert.Equal(2, screens.Length);
-            Assert.Equal(new Vector3(-4, 0, 2), screens[0].localPosition);
+            Assert.Equal(new Vector3(-4.5f, 0, 2), screens[0].localPosition);
             Assert.Equal(new Vector3(4, 0, 1), screens[1].localPosition);
             Assert.Equal(new Quaternion(0, 0.7071068f, 0, 0.7071068f), screens[1].localRotation);
             Assert.Equal(new Vector3(3, 1.5f, 1), screens[1].localScale);
@@ -223,19 +235,30 @@ namespace MultiplyChannel.Tests
 
             manager.SetObservationRotation(new Vector3(0, 90, 0));
             Near(new Vector3(1, 0, 0), Find("[Cameras]").localRotation * new Vector3(0, 0, 1));
+
+            DestroyScene();
+            manager = Rig(Config(1, Local, "1", Screen("0,0,2")));
+            manager.SetObservationRotation(new Vector3(0, 90, 0));
+            manager.gameObject.SendMessage("Update");
+            Assert.All(manager.GetComponentsInChildren<Camera>(),
+                       c => Near(new Vector3(1, 0, 0), c.transform.rotation * new Vector3(0, 0, 1)));
         }
 
         [Fact]
-        public void SwapEyesSwapsTheEyesOfThePMSettersUnderTheCameras()
+        public void SwapEyesSwapsTheEyesOfTheCamerasAndOfThePMSetters()
         {
             MultiplyChannelManager manager = Rig(Config(1, Local, "1", Screen("0,0,2")));
             GameObject setterObj = new GameObject("Setter");
-            setterObj.transform.SetParent(Find("[Cameras]"), false);
+            setterObj.transform.SetParent(Find("[Left_Camera]"), false);
             MC_PMSetter setter = setterObj.AddComponent<MC_PMSetter>();
 
             manager.SwapEyes();
             Assert.Same(Find("Camera_Delegate_R").gameObject, setter.leftCameraObj);
             Assert.Same(Find("Camera_Delegate_L").gameObject, setter.rightCameraObj);
+            manager.gameObject.SendMessage("Update");
+            Camera[] cameras = manager.GetComponentsInChildren<Camera>();
+            Assert.Equal(-0.0155f, cameras[0].GetStereoProjectionMatrix(Camera.StereoscopicEye.Left).m02, 5);
+            Assert.Equal(0.0155f, cameras[1].GetStereoProjectionMatrix(Camera.StereoscopicEye.Right).m02, 5);
             manager.SwapEyes();
             Assert.Same(Find("Camera_Delegate_L").gameObject, setter.leftCameraObj);
         }
