@@ -160,9 +160,9 @@ namespace MultiplyChannel
         /// </summary>
         public bool IsRelease()
         {
-            var releaseHirizontal = Math.Abs(m_axis.x) <= m_deadZone.x;
+            var releaseHorizontal = Math.Abs(m_axis.x) <= m_deadZone.x;
             var releaseVertical = Math.Abs(m_axis.y) <= m_deadZone.y;
-            var releaseNow = releaseHirizontal && releaseVertical;
+            var releaseNow = releaseHorizontal && releaseVertical;
             var ret = releaseNow && m_lastRelease;
             m_lastRelease = releaseNow;
             return ret;

@@ -185,15 +185,15 @@ namespace MultiplyChannel
                             scr.transform.localRotation = csp.screen_rot;
                             scr.transform.localScale = csp.screen_scale;
 
-                            var camComponet = cam.GetComponent<Camera>();
+                            var camComponent = cam.GetComponent<Camera>();
                             // Viewports are laid out left to right in config order. Screen i
                             // starts at i / count.
-                            camComponet.rect = new Rect((i * 1.0f) / m_reader.cameraScreenPairs.Length, 0, cw, 1);
+                            camComponent.rect = new Rect((i * 1.0f) / m_reader.cameraScreenPairs.Length, 0, cw, 1);
 
                             m_screenCameraMappingList.Add(new ScreenCameraMappingInfo
                             {
                                 eyeType = EyeType.LeftEye,
-                                camera = camComponet,
+                                camera = camComponent,
                                 eye = m_eyeDelegates[0].transform,
                                 screen = scr.transform
                             });
@@ -227,14 +227,14 @@ namespace MultiplyChannel
                             scr.transform.localRotation = csp.screen_rot;
                             scr.transform.localScale = csp.screen_scale;
 
-                            var camComponet = cam.GetComponent<Camera>();
-                            camComponet.stereoTargetEye = StereoTargetEyeMask.Left;
-                            camComponet.rect = new Rect((i * 1.0f) / m_reader.cameraScreenPairs.Length, 0, cw, 1);
+                            var camComponent = cam.GetComponent<Camera>();
+                            camComponent.stereoTargetEye = StereoTargetEyeMask.Left;
+                            camComponent.rect = new Rect((i * 1.0f) / m_reader.cameraScreenPairs.Length, 0, cw, 1);
 
                             m_screenCameraMappingList.Add(new ScreenCameraMappingInfo
                             {
                                 eyeType = EyeType.LeftEye,
-                                camera = camComponet,
+                                camera = camComponent,
                                 eye = m_eyeDelegates[0].transform,
                                 screen = scr.transform
                             });
@@ -248,14 +248,14 @@ namespace MultiplyChannel
                             scr.transform.localRotation = csp.screen_rot;
                             scr.transform.localScale = csp.screen_scale;
 
-                            camComponet = cam.GetComponent<Camera>();
-                            camComponet.stereoTargetEye = StereoTargetEyeMask.Right;
-                            camComponet.rect = new Rect((i * 1.0f) / m_reader.cameraScreenPairs.Length, 0, cw, 1);
+                            camComponent = cam.GetComponent<Camera>();
+                            camComponent.stereoTargetEye = StereoTargetEyeMask.Right;
+                            camComponent.rect = new Rect((i * 1.0f) / m_reader.cameraScreenPairs.Length, 0, cw, 1);
 
                             m_screenCameraMappingList.Add(new ScreenCameraMappingInfo
                             {
                                 eyeType = EyeType.RightEye,
-                                camera = camComponet,
+                                camera = camComponent,
                                 eye = m_eyeDelegates[1].transform,
                                 screen = scr.transform
                             });
@@ -294,13 +294,13 @@ namespace MultiplyChannel
                             scr.transform.localRotation = csp.screen_rot;
                             scr.transform.localScale = csp.screen_scale;
 
-                            var camComponet = cam.GetComponent<Camera>();
-                            camComponet.rect = new Rect((i * 2.0f) / (m_reader.cameraScreenPairs.Length * 2), 0, cw_p, 1);
+                            var camComponent = cam.GetComponent<Camera>();
+                            camComponent.rect = new Rect((i * 2.0f) / (m_reader.cameraScreenPairs.Length * 2), 0, cw_p, 1);
 
                             m_screenCameraMappingList.Add(new ScreenCameraMappingInfo
                             {
                                 eyeType = EyeType.LeftEye,
-                                camera = camComponet,
+                                camera = camComponent,
                                 eye = m_eyeDelegates[0].transform,
                                 screen = scr.transform
                             });
@@ -314,14 +314,14 @@ namespace MultiplyChannel
                             scr.transform.localRotation = csp.screen_rot;
                             scr.transform.localScale = csp.screen_scale;
 
-                            camComponet = cam.GetComponent<Camera>();
+                            camComponent = cam.GetComponent<Camera>();
                             // The right eye sits just after its left eye: its x is (2i + 1) / (2 x
                             // count).
-                            camComponet.rect = new Rect((i * 2.0f + 1.0f) / (m_reader.cameraScreenPairs.Length * 2), 0, cw_p, 1);
+                            camComponent.rect = new Rect((i * 2.0f + 1.0f) / (m_reader.cameraScreenPairs.Length * 2), 0, cw_p, 1);
                             m_screenCameraMappingList.Add(new ScreenCameraMappingInfo
                             {
                                 eyeType = EyeType.RightEye,
-                                camera = camComponet,
+                                camera = camComponent,
                                 eye = m_eyeDelegates[1].transform,
                                 screen = scr.transform
                             });
