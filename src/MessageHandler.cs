@@ -65,12 +65,12 @@ namespace MultiplyChannel
             StatusStorage.s_Axises[id].Set(hOffset, vOffset);
         }
 
-        public static void SetAxis(int id, UnityEngine.Vector2 axis)
+        public static void SetAxis(int id, Vector2 axis)
         {
             StatusStorage.s_Axises[id].Set(axis);
         }
 
-        public static void SetTrackerPosition(int id, UnityEngine.Vector3 pos)
+        public static void SetTrackerPosition(int id, Vector3 pos)
         {
             StatusStorage.s_Trackers[id].SetPosition(pos);
         }
@@ -89,13 +89,13 @@ namespace MultiplyChannel
             StatusStorage.s_Trackers[id] = transform;
         }
 
-        public static void SetTrackerTransform(int id, UnityEngine.Vector3 pos, Quaternion quat)
+        public static void SetTrackerTransform(int id, Vector3 pos, Quaternion quat)
         {
             StatusStorage.s_Trackers[id].SetPosition(pos);
             StatusStorage.s_Trackers[id].SetRotation(quat);
         }
 
-        public static void SetTrackerMoveVelocity(int id, UnityEngine.Vector3 velocity)
+        public static void SetTrackerMoveVelocity(int id, Vector3 velocity)
         {
             StatusStorage.s_Trackers[id].SetMoveVelocity(velocity);
         }
@@ -110,7 +110,7 @@ namespace MultiplyChannel
             StatusStorage.s_Trackers[id].DeltaTimeVelocity = velocity;
         }
 
-        public static void SetTrackerMoveAcceleration(int id, UnityEngine.Vector3 acc)
+        public static void SetTrackerMoveAcceleration(int id, Vector3 acc)
         {
             StatusStorage.s_Trackers[id].SetMoveAcceleration(acc);
         }
@@ -129,24 +129,24 @@ namespace MultiplyChannel
     [Obsolete("This class is part of Old Input/Output System, the Old One has been Discard")]
     public class Axis : IStreamable
     {
-        private UnityEngine.Vector2 m_axis = UnityEngine.Vector2.zero;
+        private Vector2 m_axis = Vector2.zero;
         private bool m_lastRelease = true;
         /// <summary>
         /// A zero dead zone means only an exact 0 on both axes counts as released.
         /// </summary>
-        private static readonly UnityEngine.Vector2 m_deadZone = new UnityEngine.Vector2(0.0f, 0.0f);
+        private static readonly Vector2 m_deadZone = new Vector2(0.0f, 0.0f);
 
-        public UnityEngine.Vector2 axis
+        public Vector2 axis
         {
             get { return m_axis; }
         }
 
         public void Set(float x, float y)
         {
-            Set(new UnityEngine.Vector2(x, y));
+            Set(new Vector2(x, y));
         }
 
-        public void Set(UnityEngine.Vector2 axis)
+        public void Set(Vector2 axis)
         {
             if (m_axis != axis)
             {
@@ -170,7 +170,7 @@ namespace MultiplyChannel
 
         public void Clear()
         {
-            m_axis = UnityEngine.Vector2.zero;
+            m_axis = Vector2.zero;
         }
 
         public int FromStream(byte[] data, int offset, int len)
@@ -207,9 +207,9 @@ namespace MultiplyChannel
     {
         public float DeltaTimeVelocity;
         public float DeltaTimeAcceleration;
-        private UnityEngine.Vector3 m_pos;
-        private UnityEngine.Vector3 m_mvV;
-        private UnityEngine.Vector3 m_mvA;
+        private Vector3 m_pos;
+        private Vector3 m_mvV;
+        private Vector3 m_mvA;
         private Quaternion m_rot;
         private Quaternion m_rotV;
         private Quaternion m_rotA;
@@ -219,7 +219,7 @@ namespace MultiplyChannel
         /// <summary>
         /// 位置
         /// </summary>
-        public UnityEngine.Vector3 Position
+        public Vector3 Position
         {
             get { return m_pos; }
         }
@@ -228,7 +228,7 @@ namespace MultiplyChannel
         /// <summary>
         /// 速度
         /// </summary>
-        public UnityEngine.Vector3 MoveVelocity
+        public Vector3 MoveVelocity
         {
             get { return m_mvV; }
         }
@@ -236,7 +236,7 @@ namespace MultiplyChannel
         /// <summary>
         /// 加速度
         /// </summary>
-        public UnityEngine.Vector3 MoveAcceleration
+        public Vector3 MoveAcceleration
         {
             get { return m_mvA; }
         }
@@ -285,12 +285,12 @@ namespace MultiplyChannel
 
         public CTransform()
         {
-            m_pos = UnityEngine.Vector3.zero;
+            m_pos = Vector3.zero;
             m_rot = Quaternion.identity;
-            m_mvV = UnityEngine.Vector3.zero;
+            m_mvV = Vector3.zero;
             m_rotV = Quaternion.identity;
             DeltaTimeVelocity = 0.0f;
-            m_mvA = UnityEngine.Vector3.zero;
+            m_mvA = Vector3.zero;
             m_rotA = Quaternion.identity;
             DeltaTimeAcceleration = 0.0f;
         }
@@ -302,7 +302,7 @@ namespace MultiplyChannel
             return 92;
         }
 
-        public void SetPosition(UnityEngine.Vector3 v3)
+        public void SetPosition(Vector3 v3)
         {
             if (m_pos != v3)
             {
@@ -313,7 +313,7 @@ namespace MultiplyChannel
 
         public void SetPosition(float x, float y, float z)
         {
-            SetPosition(new UnityEngine.Vector3(x, y, z));
+            SetPosition(new Vector3(x, y, z));
         }
 
         /// <summary>
@@ -333,7 +333,7 @@ namespace MultiplyChannel
         {
             SetRotation(new Quaternion(x, y, z, w));
         }
-        public void SetMoveVelocity(UnityEngine.Vector3 v)
+        public void SetMoveVelocity(Vector3 v)
         {
             if (v != m_mvV)
             {
@@ -349,7 +349,7 @@ namespace MultiplyChannel
                 m_change = true;
             }
         }
-        public void SetMoveAcceleration(UnityEngine.Vector3 a)
+        public void SetMoveAcceleration(Vector3 a)
         {
             if (a != m_mvA)
             {
@@ -407,7 +407,7 @@ namespace MultiplyChannel
             return 92;
         }
 
-        private void read_v3(ref UnityEngine.Vector3 v3, byte[] data, int offset)
+        private void read_v3(ref Vector3 v3, byte[] data, int offset)
         {
             v3.x = BitConverter.ToSingle(data, offset);
             v3.y = BitConverter.ToSingle(data, offset + 4);
